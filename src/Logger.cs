@@ -94,10 +94,7 @@ namespace CyreZo
                     if (deviceGroupNode != null)
                     {
                         deviceGroupNode.Attributes["Installed"].InnerText = "true";
-                        
-                        // The file name is spelled with a capital S here. That matches
-                        // supportDriver.xml only on a case-insensitive file system.
-                        xdoc.Save(Path.Combine(docName, "SupportDriver.xml"));
+                        xdoc.Save(Path.Combine(docName, "supportDriver.xml"));
                     }
                 }
             }
@@ -117,7 +114,7 @@ namespace CyreZo
                     if (deviceGroupNode != null)
                     {
                         deviceGroupNode.Attributes["Installed"].InnerText = "false";
-                        xdoc.Save(Path.Combine(docName, "SupportDriver.xml"));
+                        xdoc.Save(Path.Combine(docName, "supportDriver.xml"));
                     }
                 }
             }
