@@ -72,7 +72,7 @@ namespace CyreZo
 					string Arguments = "-p x ";
 					Arguments = Arguments +"\""
 								+ Path.Combine(AppPath, sourceFolder) + "\"" + " " + "\""
-								+ Path.Combine(AppPath, destinationFolder) +  "\"";
+								+ Path.Combine(AppPath, destinationFolder) + (destinationFolder.EndsWith("\\") ? "\\" : "") +  "\"";
 					string DrivePath = Path.Combine(AppPath, "Drivers");
 			
 					Process process = new Process();
