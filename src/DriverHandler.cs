@@ -214,8 +214,8 @@ namespace CyreZo
                     {
                         //Delete temporary folder after unistalling the driver
 
-                        if (Directory.Exists(Path.Combine(strApplicationPath, "Drivers/temp")))
-                            Directory.Delete(Path.Combine(strApplicationPath, "Drivers/temp"), true);
+                        if (Directory.Exists(Path.Combine(strApplicationPath, "Drivers\\Temp")))
+                            Directory.Delete(Path.Combine(strApplicationPath, "Drivers\\Temp"), true);
                     }
                     catch (Exception e)
                     {
@@ -611,8 +611,8 @@ namespace CyreZo
                     try
                     {
                         //Delete temporary folder after unistalling the driver
-                        if (Directory.Exists(Path.Combine(strApplicationPath, "Drivers/temp")))
-                            Directory.Delete(Path.Combine(strApplicationPath, "Drivers/temp"), true);
+                        if (Directory.Exists(Path.Combine(strApplicationPath, "Drivers\\Temp")))
+                            Directory.Delete(Path.Combine(strApplicationPath, "Drivers\\Temp"), true);
                     }
                     catch (Exception e)
                     {

@@ -102,8 +102,8 @@ namespace CyreZo
 			}
 			try
 			{
-				if( Directory.Exists( Path.Combine( strExecFolder, "Drivers/temp" ) ) )
-					Directory.Delete( Path.Combine( strExecFolder, "Drivers/temp" ), true );
+				if( Directory.Exists( Path.Combine( strExecFolder, "Drivers\\Temp" ) ) )
+					Directory.Delete( Path.Combine( strExecFolder, "Drivers\\Temp" ), true );
 			}
 			catch( Exception er )
 			{
