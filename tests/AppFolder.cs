@@ -29,12 +29,34 @@ namespace CyreZo.Tests
             return catalog;
         }
 
-        public static string Group(string id, string dispName, string category, bool installed, string devIDString, bool enabled = true)
+        public static string Group(string id, string dispName, string category, bool installed, string devIDString, bool enabled = true, string type = "cab")
         {
             return "<DeviceGroup Id='" + id + "' DispName='" + dispName + "' DefDispCategory='" + category
                 + "' Enabled='" + (enabled ? "true" : "false") + "' Installed='" + (installed ? "true" : "false")
-                + "' type='cab' InstallString='sh' InstallArg='install.sh' UnInstallString='sh' UninstallArg='uninstall.sh'>"
+                + "' type='" + type + "' InstallString='sh' InstallArg='install.sh' UnInstallString='sh' UninstallArg='uninstall.sh'>"
                 + "<Device DevIDString='" + devIDString + "'/></DeviceGroup>";
+        }
+
+        /// <summary>
+        /// Packs a driver archive Drivers\&lt;id&gt;.&lt;type&gt; holding install.sh and uninstall.sh
+        /// with the library's own archive handlers.
+        /// </summary>
+        public static void Driver(string path, string id, string type, string installScript, string uninstallScript)
+        {
+            string pack = Path.Combine(path, "Drivers", "pack" + id);
+            Directory.CreateDirectory(pack);
+            File.WriteAllText(Path.Combine(pack, "install.sh"), installScript);
+            File.WriteAllText(Path.Combine(pack, "uninstall.sh"), uninstallScript);
+            if (type == "lzh")
+                Assert.True(LhaHandler.Instance.CreateArchive(path, "Drivers\\pack" + id, "Drivers\\" + id + ".lzh"));
+            else
+                Assert.True(Cabhandler.Instance.CreateCab(path, "Drivers\\pack" + id, "Drivers\\" + id + ".cab"));
+            Directory.Delete(pack, true);
+        }
+
+        public static string Log()
+        {
+            return File.ReadAllText(Path.Combine(Environment.GetEnvironmentVariable("ProgramFiles"), "CfgLog.txt"));
         }
 
         public static string Installed(string path, string id)

@@ -16,7 +16,7 @@ namespace CyreZo.Tests
             string path = AppFolder.Create(AppFolder.Group("3", "Modem", "GSM/GPRS/EDGE/UMTS Devices", false, "USB\\VID_1"));
             XmlDocument catalog = AppFolder.Open(path);
             Logger.Instance.ConfigLogger.Log("opened " + path);
-            Assert.Contains("opened " + path, File.ReadAllText(Path.Combine(Environment.GetEnvironmentVariable("ProgramFiles"), "CfgLog.txt")));
+            Assert.Contains("opened " + path, AppFolder.Log());
 
             catalog.GetElementById("3").SetAttribute("Enabled", "false");
             Logger.Instance.CloseLog();
