@@ -29,9 +29,7 @@ namespace CyreZo
         {
             try
             {
-                // No space follows the command letter, so the quoted path is appended directly to
-                // it.
-                string Arguments = "a";
+                string Arguments = "a ";
                 Arguments = Arguments + "\""
                     + Path.Combine(AppPath, destinationFolder) + "\"" + " " + "\""
                     + Path.Combine(AppPath, sourceFolder) + "\\*.*" + "\"";
@@ -66,7 +64,7 @@ namespace CyreZo
         {
             try
             {
-                string Arguments = "x";
+                string Arguments = "x ";
                 Arguments = Arguments + "\""
                             + Path.Combine(AppPath, sourceFolder) + "\"" + " " + "\""
                             + Path.Combine(AppPath, destinationFolder) + (destinationFolder.EndsWith("\\") ? "\\" : "") + "\"";
