@@ -16,8 +16,8 @@ namespace CyreZo
 		#region Class Level Variables
 		private static readonly ServiceHandler instance = new ServiceHandler();
         /// <summary>
-        /// Counts every InstallSCMService call on this instance and is never reset, so it caps the
-        /// remove-and-reinstall retry for the life of the process.
+        /// Counts the InstallSCMService calls in progress, so the remove-and-reinstall retry runs at
+        /// most once per call.
         /// </summary>
         private int installCount = 0;
 		#endregion
@@ -78,7 +78,7 @@ namespace CyreZo
                     Logger.Instance.ConfigLogger.Log("Service already exist.Try to removing existing Service.");
                     try
                     {
-                        // An existing service is removed and then installed again. On the first
+                        // An existing service is removed and then installed again. On an outer
                         // call installCount is 1, so one reinstall runs; that nested call makes it
                         // 2, which stops any further recursion.
                         this.UNInstallSCMService(AppPath);
@@ -94,6 +94,10 @@ namespace CyreZo
             catch (Exception ex)
             {
                 Logger.Instance.ConfigLogger.Log(ex, false);
+            }
+            finally
+            {
+                installCount--;
             }
         }
 
