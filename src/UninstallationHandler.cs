@@ -185,7 +185,7 @@ namespace CyreZo
 						{
 							try
 							{
-								if( arrFileNames.Contains( arrFiles[i] ) != true && arrFiles[i].ToString().EndsWith( "INSTALL.LOG" ) == false && File.Exists( arrFiles[i].ToString() ) == true )
+								if( arrFileNames.Contains( arrFiles[i] ) != true && arrFiles[i].ToString().ToUpper().EndsWith( "INSTALL.LOG" ) == false && File.Exists( arrFiles[i].ToString() ) == true )
 								{
 									// Clear attributes so that read-only files such as SCMService.exe can be deleted
 									File.SetAttributes( arrFiles[i].ToString(), System.IO.FileAttributes.Normal );
@@ -201,17 +201,16 @@ namespace CyreZo
 					GetDirectories( di, "*.*", ref arrFolders );
 					if( arrFolders != null )
 					{
-						for( int i = 0; i < arrFolders.Count; i ++ )
+						for( int i = arrFolders.Count - 1; i >= 0; i -- )
 						{
 							if( arrFileNames.Contains( arrFolders[i].ToString() ) != true )
 							{
 								try
 								{
-									// Parents are listed before their children, so a child folder
-									// may already be gone with its parent; the Exists check skips
-									// it.
+									// Children are deleted before their parents, and only when empty,
+									// so a folder that still holds a kept file stays.
 									if( Directory.Exists( arrFolders[i].ToString() ) == true )
-										Directory.Delete( arrFolders[i].ToString(), true );
+										Directory.Delete( arrFolders[i].ToString(), false );
 								}
 								catch( Exception er )
 								{

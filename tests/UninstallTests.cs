@@ -20,6 +20,8 @@ namespace CyreZo.Tests
             Directory.CreateDirectory(Path.Combine(path, "Drivers", "Temp", "1"));
             Directory.CreateDirectory(Path.Combine(path, "Profiles"));
             Directory.CreateDirectory(Path.Combine(path, "Logs"));
+            Directory.CreateDirectory(Path.Combine(path, "Guide"));
+            File.WriteAllText(Path.Combine(path, "Guide", "default.htm"), "");
             File.WriteAllText(Path.Combine(path, "Drivers", "1.cab"), "");
             File.WriteAllText(Path.Combine(path, "Profiles", "Home.prf"), "");
             File.WriteAllText(Path.Combine(path, "Sessions.zbn"), "");
@@ -28,12 +30,14 @@ namespace CyreZo.Tests
                 + Path.Combine(path, "Drivers") + "=\n"
                 + Path.Combine(path, "Drivers", "1.cab") + "=\n"
                 + Path.Combine(path, "Drivers", "Temp") + "=\n"
-                + Path.Combine(path, "Logs") + "=\n");
+                + Path.Combine(path, "Logs") + "=\n"
+                + Path.Combine(path, "Guide", "default.htm") + "=\n");
 
             Assert.True(UninstallationHandler.Instance.DeleteFolder(path));
 
             Assert.True(File.Exists(Path.Combine(path, "supportDriver.xml")));
             Assert.True(File.Exists(Path.Combine(path, "Drivers", "1.cab")));
+            Assert.True(File.Exists(Path.Combine(path, "Guide", "default.htm")));
             Assert.False(Directory.Exists(Path.Combine(path, "Profiles")));
             Assert.False(Directory.Exists(Path.Combine(path, "Drivers", "Temp")));
             Assert.False(Directory.Exists(Path.Combine(path, "Logs")));
