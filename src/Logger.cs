@@ -162,9 +162,9 @@ namespace CyreZo
         }
         /// <summary>
         /// Rewrites Guide\default.htm so its links point to &lt;culture&gt;guidecontent.htm. It
-        /// changes nothing if the page already points to an es, en or it version, which keeps
-        /// repeated calls from stacking prefixes. With culture "de", the text "guidecontent.htm"
-        /// becomes "deguidecontent.htm".
+        /// changes nothing if the page already points to an es, en or it version or to the given
+        /// culture's, which keeps repeated calls from stacking prefixes. With culture "de", the
+        /// text "guidecontent.htm" becomes "deguidecontent.htm".
         /// </summary>
         public void SetHelpLanguage(string culture, string appPath)
         {
@@ -176,7 +176,7 @@ namespace CyreZo
                 {
                      StreamReader sr = new StreamReader(Path.Combine(appPath, "default.htm"));
                      string strcontent = sr.ReadToEnd();
-                    if (strcontent != "" && strcontent.IndexOf("guidecontent.htm") >= 0 && strcontent.IndexOf("esguidecontent.htm") < 0 && strcontent.IndexOf("enguidecontent.htm") < 0 && strcontent.IndexOf("itguidecontent.htm") < 0)
+                    if (strcontent != "" && strcontent.IndexOf("guidecontent.htm") >= 0 && strcontent.IndexOf("esguidecontent.htm") < 0 && strcontent.IndexOf("enguidecontent.htm") < 0 && strcontent.IndexOf("itguidecontent.htm") < 0 && strcontent.IndexOf(culture + "guidecontent.htm") < 0)
                     {
                         string content = strcontent.Replace("guidecontent.htm", culture + "guidecontent.htm");
                         strcontent = content;

@@ -59,6 +59,11 @@ namespace CyreZo.Tests
             Logger.Instance.SetHelpLanguage("es", path);
             Logger.Instance.SetHelpLanguage("es", path);
             Assert.Equal("<a href='esguidecontent.htm'>", File.ReadAllText(Path.Combine(guide, "default.htm")).TrimEnd());
+
+            File.WriteAllText(Path.Combine(guide, "default.htm"), "<a href='guidecontent.htm'>");
+            Logger.Instance.SetHelpLanguage("de", path);
+            Logger.Instance.SetHelpLanguage("de", path);
+            Assert.Equal("<a href='deguidecontent.htm'>", File.ReadAllText(Path.Combine(guide, "default.htm")).TrimEnd());
         }
     }
 }
