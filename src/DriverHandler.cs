@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using CyreZo;
 using System.Collections;
 using System.Xml;
 using System.Windows.Forms;

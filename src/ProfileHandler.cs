@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using CyreZo;
 using AppDataHandler;
 using System.Reflection;
 

@@ -47,14 +47,9 @@ namespace CyreZo
                     // InstallUtil.exe is taken from the running CLR's directory, so the service is
                     // registered under the same framework version as this helper.
                     string installerPath = RuntimeEnvironment.GetRuntimeDirectory();
-                    string windowspath = "";
 
                     if (File.Exists(path) == true)
                     {
-                        windowspath = System.Environment.SystemDirectory.ToString().Replace("System32".ToLower(), "");
-                        windowspath = windowspath.Replace("system32", "");
-                        windowspath = windowspath.Replace("system", "");//"C:\WINDOWS\system32"
-
                         installerPath = Path.Combine(installerPath, @"InstallUtil.exe");
                         ProcessStartInfo psi = new ProcessStartInfo(installerPath, "\"" + path + "\"");
                         psi.CreateNoWindow = true;
@@ -109,13 +104,8 @@ namespace CyreZo
                 {
                     string path = Path.Combine(AppPath, @"ServiceController\SCMService.exe");
                     string installerPath = RuntimeEnvironment.GetRuntimeDirectory();
-                    string windowspath = "";
                     if (File.Exists(path) == true)
                     {
-                        windowspath = System.Environment.SystemDirectory.ToString().Replace("System32".ToLower(), "");
-                        windowspath = windowspath.Replace("system32", "");
-                        windowspath = windowspath.Replace("system", "");//"C:\WINDOWS\system32"
-
                         installerPath = Path.Combine(installerPath, @"InstallUtil.exe");
 
                         // The /u switch makes InstallUtil run the service's uninstall actions
