@@ -288,17 +288,15 @@ namespace CyreZo
                     Application.DoEvents();
                     if (retint == 0)
                     {
-                        {
-                            string DeviceName = xelement.Attributes["DispName"].InnerText;
-                            Logger.Instance.ConfigLogger.Log("Installation of Driver " + DeviceName+" successfully completed");
-                            Logger.Instance.Committed(deviceId);
-                            // Ids "6" and "8" also need a WLAN entry added after a successful
-                            // install.
-                            if (deviceId == "6")
-                                ZMCfgHandler.Instance.AddWLANSonyEricEntry();
-                            if (deviceId == "8")
-                                ZMCfgHandler.Instance.AddWLANVodafoneEntry();
-                        }
+                        string DeviceName = xelement.Attributes["DispName"].InnerText;
+                        Logger.Instance.ConfigLogger.Log("Installation of Driver " + DeviceName+" successfully completed");
+                        Logger.Instance.Committed(deviceId);
+                        // Ids "6" and "8" also need a WLAN entry added after a successful
+                        // install.
+                        if (deviceId == "6")
+                            ZMCfgHandler.Instance.AddWLANSonyEricEntry();
+                        if (deviceId == "8")
+                            ZMCfgHandler.Instance.AddWLANVodafoneEntry();
                     }
                                        
                 }
@@ -343,9 +341,7 @@ namespace CyreZo
         {
             try
             {
-                XmlNodeList deviceGroupList =
-                    xDoc.SelectNodes("//DeviceGroup[@DefDispCategory='GSM/GPRS/EDGE/UMTS Devices']");
-                return deviceGroupList;
+                return xDoc.SelectNodes("//DeviceGroup[@DefDispCategory='GSM/GPRS/EDGE/UMTS Devices']");
             }
             catch (Exception e)
             {
@@ -359,9 +355,7 @@ namespace CyreZo
         {
             try
             {
-                XmlNodeList deviceGroupList = xDoc.SelectNodes("//DeviceGroup[@DefDispCategory='Network Adapters']");
-
-                return deviceGroupList;
+                return xDoc.SelectNodes("//DeviceGroup[@DefDispCategory='Network Adapters']");
             }
             catch (System.Exception e)
             {
@@ -377,9 +371,7 @@ namespace CyreZo
         {
             try
             {
-                XmlNodeList deviceGroupList = xDoc.SelectNodes("//DeviceGroup[@Installed='true']");
-
-                return deviceGroupList;
+                return xDoc.SelectNodes("//DeviceGroup[@Installed='true']");
             }
             catch (Exception e)
             {

@@ -178,8 +178,7 @@ namespace CyreZo
                      string strcontent = sr.ReadToEnd();
                     if (strcontent != "" && strcontent.IndexOf("guidecontent.htm") >= 0 && strcontent.IndexOf("esguidecontent.htm") < 0 && strcontent.IndexOf("enguidecontent.htm") < 0 && strcontent.IndexOf("itguidecontent.htm") < 0 && strcontent.IndexOf(culture + "guidecontent.htm") < 0)
                     {
-                        string content = strcontent.Replace("guidecontent.htm", culture + "guidecontent.htm");
-                        strcontent = content;
+                        strcontent = strcontent.Replace("guidecontent.htm", culture + "guidecontent.htm");
                     }
                     sr.Close();
                     // The file is always rewritten, even when unchanged, using the system default
