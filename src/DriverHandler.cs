@@ -114,9 +114,9 @@ namespace CyreZo
             string strFilename;
             string type;
             int intProgress;
-            int intmaxB;
+            int intUninstalled;
             int count;
-            int progresscount=0;
+            int progressStep=0;
             bool IsOk = false;
             //Percentage of progress bar
             try
@@ -132,17 +132,17 @@ namespace CyreZo
                             // Integer step per device, e.g. 3 devices give 33, so progress reads
                             // 10, 33, 66 and never reaches 100. An empty list leaves the step at
                             // 0.
-                            progresscount = 100 / count;
+                            progressStep = 100 / count;
                         }
-                        intmaxB = 0;
+                        intUninstalled = 0;
                             foreach (XmlNode Node in xNode)
                                 if (Node.Attributes["Installed"].InnerText == "true")
                                 {
-                                    // Skipped devices do not advance intmaxB, so they take no
-                                    // share of the progress bar.
+                                    // Skipped devices do not advance intUninstalled, so they take
+                                    // no share of the progress bar.
                                     if (Node.Attributes["DispName"].InnerText.IndexOf("LAN 2100") >= 0 || Node.Attributes["DispName"].InnerText.IndexOf("2200 Network Adapters") >= 0)
                                         continue;
-                                    intProgress = intmaxB * progresscount;
+                                    intProgress = intUninstalled * progressStep;
                                     // Floor of 10 so the first message does not show 0.
                                     if (intProgress < 10)
                                         intProgress = 10;
@@ -169,7 +169,7 @@ namespace CyreZo
                                     // itself failed.
                                     if (intRet == 0)
                                         Logger.Instance.Rollbacked(strFilename);
-                                    intmaxB = intmaxB + 1;
+                                    intUninstalled = intUninstalled + 1;
                                 }
                             IsOk = true;
                         
@@ -236,17 +236,17 @@ namespace CyreZo
         {
             try
             {
-                string strapplicationPath = Path.Combine(Path.Combine(strApplicationPath, "Drivers\\Temp"), deviceId);
-                if (Directory.Exists(strapplicationPath))
+                string strDrvPath = Path.Combine(Path.Combine(strApplicationPath, "Drivers\\Temp"), deviceId);
+                if (Directory.Exists(strDrvPath))
                 {
-                    Logger.Instance.ConfigLogger.Log("Removing " + strapplicationPath);
-                    Directory.Delete(strapplicationPath, true);
+                    Logger.Instance.ConfigLogger.Log("Removing " + strDrvPath);
+                    Directory.Delete(strDrvPath, true);
                 }
-                if (!Directory.Exists(strapplicationPath))
+                if (!Directory.Exists(strDrvPath))
                 {
                     try
                     {
-                        Directory.CreateDirectory(strapplicationPath);
+                        Directory.CreateDirectory(strDrvPath);
                     }
                     catch (Exception e)
                     {

@@ -59,8 +59,8 @@ namespace CyreZo
 					{
 						try
 						{
-							Process[] arrZMwTray = Process.GetProcessesByName("iproinst"); 
-							if( arrZMwTray.Length == 0 )
+							Process[] arrIproinst = Process.GetProcessesByName("iproinst"); 
+							if( arrIproinst.Length == 0 )
 							{ 
 								break;
 							}
@@ -251,17 +251,17 @@ namespace CyreZo
 		/// <summary>
 		/// Adds full paths of folders at every depth, each parent before its own subfolders.
 		/// </summary>
-		private void GetDirectories( DirectoryInfo di, string searchPattern, ref ArrayList MyFiles )
+		private void GetDirectories( DirectoryInfo di, string searchPattern, ref ArrayList MyFolders )
 		{
 			DirectoryInfo[] dirs = di.GetDirectories( searchPattern );
 			foreach( DirectoryInfo dir in dirs )
 			{
-				MyFiles.Add( dir.FullName );
+				MyFolders.Add( dir.FullName );
 			}
 			DirectoryInfo[] alldirs = di.GetDirectories();
 			foreach( DirectoryInfo adir in alldirs )
 			{
-				GetDirectories( adir, searchPattern, ref MyFiles );
+				GetDirectories( adir, searchPattern, ref MyFolders );
 			}
 		}
 		#endregion
