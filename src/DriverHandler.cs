@@ -271,7 +271,6 @@ namespace CyreZo
                 {
                     Logger.Instance.ConfigLogger.Log(e, false);
                 }
-                string strpath = Path.Combine(strApplicationPath, Path.Combine("Drivers\\Temp", deviceId));
                 // GetElementById finds only attributes declared as ID type in the document's DTD;
                 // without that declaration it returns null and nothing is installed.
                 XmlElement xelement = xDocSupportDrv.GetElementById(deviceId);
@@ -284,7 +283,7 @@ namespace CyreZo
                         MessageOccurred("Installing Driver for " + xelement.Attributes["DispName"].InnerText + "...", 30);
                     Application.DoEvents();
                     Logger.Instance.ConfigLogger.Log("Start Installing Driver of " + xelement.Attributes["DispName"].InnerText);
-                    int retint = Logger.Instance.RunProcess(strpath, strinvokestring, strargument);
+                    int retint = Logger.Instance.RunProcess(strDrvPath, strinvokestring, strargument);
                     Application.DoEvents();
                     if (retint == 0)
                     {
